@@ -1,0 +1,1 @@
+<%@ Application Inherits="ClassEnrollment.Global" Language="C#" %>
