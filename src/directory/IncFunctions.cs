@@ -311,7 +311,7 @@ namespace directory
 
             localpath = objRequest.ServerVariables["PATH_TRANSLATED"].ToString().Trim();
 
-            localpath = localpath.Substring(0, localpath.LastIndexOf("\\")) + "\\Templates";
+            localpath = localpath.Substring(0, localpath.LastIndexOfAny(new char[] { '\\', '/' })) + "\\Templates";
 
             int linkForRS = int.Parse(myRsRow["link"].ToString().Trim());
 
