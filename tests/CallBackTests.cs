@@ -29,11 +29,13 @@ public class CallBackTests
     [Fact]
     public void FormShowsThePhysicianAndItsChoices()
     {
+        string drId = new Random().Next(100000, 999999).ToString(), lastName = Site.UniqueName();
+        Site.Query("insert into drname (dr_id, dr_fname, dr_lname, drtitle) values (@p0, 'Dana', @p1, 'DO')", drId, lastName);
         var site = new Site();
-        string html = site.GetText("CallBack.aspx?from=profile&link=1001");
+        string html = site.GetText("CallBack.aspx?from=profile&link=" + drId);
 
         Assert.Contains("Physician Name:", html);
-        Assert.Contains("Alice Moreno, MD", html);
+        Assert.Contains("Dana " + lastName + ", DO", html);
         Assert.Contains(">Texas</option>", html);
         Assert.Contains(">Television</option>", html);
         Assert.DoesNotContain("Not a how-heard code", html);
