@@ -16,7 +16,8 @@ namespace QeDataNet
         private string connectionString;
 
         /// <summary>
-        /// Takes the server string IncFunctions.GetServerString builds (^SERVER~host^LOGIN~user^PASSWORD~password^SQLA~Y).
+        /// Takes the server string IncFunctions.GetServerString builds (^SERVER~host^LOGIN~user^PASSWORD~password^SQLA~Y),
+        /// or a plain host name.
         /// </summary>
         public void InitializeSqlAuth(string server, string database)
         {
