@@ -29,8 +29,7 @@ public class CallBackTests
     [Fact]
     public void FormShowsThePhysicianAndItsChoices()
     {
-        string drId = new Random().Next(100000, 999999).ToString(), lastName = Site.UniqueName();
-        Site.Query("insert into drname (dr_id, dr_fname, dr_lname, drtitle) values (@p0, 'Dana', @p1, 'DO')", drId, lastName);
+        var (drId, lastName) = Site.AddPhysician("DO");
         var site = new Site();
         string html = site.GetText("CallBack.aspx?from=profile&link=" + drId);
 

@@ -5,8 +5,7 @@ public class PhysicianProfileTests
     [Fact]
     public void ProfileShowsThePhysicianAndLogsTheHit()
     {
-        string drId = new Random().Next(100000, 999999).ToString(), lastName = Site.UniqueName();
-        Site.Query("insert into drname (dr_id, dr_fname, dr_lname, drtitle) values (@p0, 'Dana', @p1, 'MD')", drId, lastName);
+        var (drId, lastName) = Site.AddPhysician("MD");
 
         var response = new Site().Get("PhysicianProfile.aspx?link=" + drId);
 

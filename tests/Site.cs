@@ -46,6 +46,14 @@ public class Site
         return table;
     }
 
+    /// <summary>Adds a physician of its own for a test: its dr_id and its last name.</summary>
+    public static (string DrId, string LastName) AddPhysician(string title)
+    {
+        string drId = new Random().Next(100000, 999999).ToString(), lastName = UniqueName();
+        Query("insert into drname (dr_id, dr_fname, dr_lname, drtitle) values (@p0, 'Dana', @p1, @p2)", drId, lastName, title);
+        return (drId, lastName);
+    }
+
     /// <summary>A name no other test uses, of letters only, that the site's Cleanse leaves as it is.</summary>
     public static string UniqueName() => "T" + new string(Guid.NewGuid().ToString("N").Select(c => (char)('a' + c % 16)).Take(10).ToArray());
 }
