@@ -14,7 +14,7 @@ CREATE TABLE html_ed (
     link INT AUTO_INCREMENT PRIMARY KEY,
     cd VARCHAR(20),
     access_opt VARCHAR(60),
-    alternateLanguage BOOLEAN NOT NULL DEFAULT 0,
+    alternateLanguage BOOLEAN DEFAULT 0,
     fac_cd VARCHAR(10),
     l_syslogin INT,
     l_drFilter INT,

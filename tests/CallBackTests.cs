@@ -83,6 +83,24 @@ public class CallBackTests
     }
 
     [Fact]
+    public void SettingsLeftNullStillGiveTheForm()
+    {
+        object disclaimer = Site.Query("select CallbackDisclaimer from html_ed where cd = 'PHYREF'").Rows[0][0];
+        Site.Query("update html_ed set CallbackDisclaimer = null where cd = 'PHYREF'");
+        Site.Query("update html_ed set alternateLanguage = null where cd = 'PHYREFM'");
+        try
+        {
+            Assert.Contains("<h2>Request A Callback</h2>", new Site().GetText("CallBack.aspx"));
+            Assert.Contains("<h2>Request A Callback</h2>", new Site("BlackBerry9700/5.0.0.351 Profile/MIDP-2.1").GetText("CallBack.aspx"));
+        }
+        finally
+        {
+            Site.Query("update html_ed set CallbackDisclaimer = @p0 where cd = 'PHYREF'", disclaimer);
+            Site.Query("update html_ed set alternateLanguage = 1 where cd = 'PHYREFM'");
+        }
+    }
+
+    [Fact]
     public void MobileSettingsRowGivesTheSpanishForm()
     {
         string mobile = new Site("BlackBerry9700/5.0.0.351 Profile/MIDP-2.1").GetText("CallBack.aspx");

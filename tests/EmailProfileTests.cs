@@ -6,9 +6,8 @@ public class EmailProfileTests
     static string MailLog() => File.ReadAllText(Environment.GetEnvironmentVariable("SMTP_LOG")
         ?? Path.Combine(AppContext.BaseDirectory, "../../../../.run/smtp.log"));
 
-    static HttpResponseMessage Send(string address, string profile)
+    static HttpResponseMessage Send(Site site, string address, string profile)
     {
-        var site = new Site();
         return site.Post("emailprofile.aspx", site.GetText("emailprofile.aspx"),
             new() { ["EmailHTML"] = profile, ["EmailAddress"] = address, ["SendEmail"] = "Send" });
     }
@@ -16,8 +15,11 @@ public class EmailProfileTests
     [Fact]
     public void ProfileIsMailedToTheAddress()
     {
+        var (drId, lastName) = Site.AddPhysician("MD");
+        var site = new Site();
+        site.Get("PhysicianProfile.aspx?link=" + drId);
         string address = Site.UniqueName() + "@example.com";
-        string page = Send(address, "<table width=100%><tr><td class=&quot;name&quot;>Alice Moreno</td></tr></table>").Content.ReadAsStringAsync().Result;
+        string page = Send(site, address, "<p>Not the profile the site showed</p>").Content.ReadAsStringAsync().Result;
 
         Assert.Contains("<script>window.close();</script>", page);
         string message = "";
@@ -25,7 +27,8 @@ public class EmailProfileTests
             message = MailLog().Split("MESSAGE FOLLOWS").FirstOrDefault(m => m.Contains("To: " + address)) ?? "";
         Assert.Contains("From: referrals@localhost.localdomain", message);
         Assert.Contains("Subject: Physician Profile", message);
-        Assert.Contains("<td class=\"name\">Alice Moreno</td>", message);
+        Assert.Contains("<td>dr_lname</td><td>" + lastName + "</td>", message);
+        Assert.DoesNotContain("Not the profile the site showed", message);
         Assert.Contains("Emailed from client using: Mozilla/5.0 (X11; Linux x86_64) SiteTests", message);
     }
 
@@ -33,7 +36,7 @@ public class EmailProfileTests
     public void InvalidAddressIsRefused()
     {
         string address = Site.UniqueName() + "@example";
-        string page = Send(address, "<p>profile</p>").Content.ReadAsStringAsync().Result;
+        string page = Send(new Site(), address, "<p>profile</p>").Content.ReadAsStringAsync().Result;
 
         Assert.Contains("The email address entered was not a valid address.", page);
         Thread.Sleep(500);

@@ -62,10 +62,11 @@ namespace PhysicianReferral
 
         protected string FormatBody()
         {
-            string ProfileHTML = EmailHTML.Value;
+            // The profile this session was last shown, not the posted copy: the page mails only what the site rendered.
+            string ProfileHTML = Convert.ToString(Session["ProfileHTML"]);
 
             ProfileHTML = ProfileHTML.Replace("&quot;", "\"");
-            ProfileHTML = ProfileHTML + "<p style='Emailed from client using: " + Request.ServerVariables["HTTP_USER_AGENT"].ToString() + "'>&nbsp;</p>";
+            ProfileHTML = ProfileHTML + "<p style='Emailed from client using: " + HttpUtility.HtmlAttributeEncode(Request.ServerVariables["HTTP_USER_AGENT"]) + "'>&nbsp;</p>";
 
             return ProfileHTML;
         }
@@ -77,19 +78,20 @@ namespace PhysicianReferral
             {
                 MailAddress toEmail = new MailAddress(toAddress);
                 MailAddress fromEmail = new MailAddress(ConfigurationManager.AppSettings["SMTP_SendAs_Email"].ToString());
-                MailMessage mail = new MailMessage();
+                using (MailMessage mail = new MailMessage())
+                {
+                    mail.To.Add(toEmail);
+                    mail.From = fromEmail;
+                    mail.Subject = ConfigurationManager.AppSettings["SMTP_Default_Subject"].ToString();
+                    mail.IsBodyHtml = true;
 
-                mail.To.Add(toEmail);
-                mail.From = fromEmail;
-                mail.Subject = ConfigurationManager.AppSettings["SMTP_Default_Subject"].ToString();
-                mail.IsBodyHtml = true;
+                    string body = BuildEmailBody();
 
-                string body = BuildEmailBody();
+                    mail.Body = body;
 
-                mail.Body = body;
-
-                SmtpClient smtp = new SmtpClient();
-                smtp.Send(mail);
+                    using (SmtpClient smtp = new SmtpClient())
+                        smtp.Send(mail);
+                }
             }
             catch (Exception ex)
             {
@@ -104,7 +106,7 @@ namespace PhysicianReferral
         {
             string strRegex = @"^([a-zA-Z0-9_\-\.]+)@((\[[0-9]{1,3}" +
                      @"\.[0-9]{1,3}\.[0-9]{1,3}\.)|(([a-zA-Z0-9\-]+\" +
-                     @".)+))([a-zA-Z]{2,4}|[0-9]{1,3})(\]?)$";
+                     @".)+))([a-zA-Z]{2,}|[0-9]{1,3})(\]?)$";
             System.Text.RegularExpressions.Regex re = new System.Text.RegularExpressions.Regex(strRegex);
             if (re.IsMatch(inputEmail))
                 return true;

@@ -76,6 +76,10 @@ namespace directory {
 					if (common.Cleanse(Request.QueryString["link"], 0, true) != null && common.Cleanse(Request.QueryString["link"], 0, true).Length > 0){
 
 						retTbl = oSqlSelect.SimpleSelect("select (ltrim(rtrim(drname.dr_fname)) + ' ' + ltrim(rtrim(drname.dr_lname)) + ', ' + ltrim(rtrim(drname.drtitle))) as fullname from drname where ltrim(rtrim(dr_id)) = '" + common.Cleanse(Request.QueryString["link"], 0, true) + "'");
+						if (retTbl.Rows.Count <= 0){
+							Response.Write("Error: Invalid drname.dr_id");
+							Response.End();
+						}
 						retRow = retTbl.Rows[0];
 
 						dirLink.Value = common.Cleanse(Request.QueryString["link"], 0, true);
@@ -115,7 +119,7 @@ namespace directory {
             if (dt.Rows.Count > 0)
             {
                 var callbackDisclaimer = dt.Rows[0].Field<string>("CallbackDisclaimer");
-                callbackDisclaimer = callbackDisclaimer.Replace("\r\n", "<br/>");
+                callbackDisclaimer = callbackDisclaimer?.Replace("\r\n", "<br/>");
                 CallbackDisclaimer.Text = callbackDisclaimer;
             }
             else
@@ -242,7 +246,7 @@ namespace directory {
 		protected void SaveInfo(ref QeDataNet.SqlSelect oSqlSelect, string access_opt, ref IncFunctions common){
 
 			int enroll_id=-1, returnCode=-1, cbId = -1;
-			string actionGroup = "NULL", actionOperator = "NULL", actionNote = "''", creator="";
+			string actionGroup = "NULL", actionOperator = "NULL", actionNote = "", creator="";
 
 			cbId = GetNextCBID(ref oSqlSelect);
 

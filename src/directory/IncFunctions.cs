@@ -83,12 +83,18 @@ namespace directory
         public void logError(string logStr)
         {
             EventLog objEventLog = new EventLog();
-            objEventLog.Source = "GARLADOR_PhyReferral_Portal";
-            objEventLog.Log = "Application";
-            objEventLog.ModifyOverflowPolicy(OverflowAction.OverwriteAsNeeded, 1);
-            objEventLog.MaximumKilobytes = 1024;
-            objEventLog.WriteEntry(logStr);
-            objEventLog.Close();
+            try
+            {
+                objEventLog.Source = "GARLADOR_PhyReferral_Portal";
+                objEventLog.Log = "Application";
+                objEventLog.ModifyOverflowPolicy(OverflowAction.OverwriteAsNeeded, 1);
+                objEventLog.MaximumKilobytes = 1024;
+                objEventLog.WriteEntry(logStr);
+            }
+            finally
+            {
+                objEventLog.Close();
+            }
             objEventLog = null;
         }
 
@@ -158,7 +164,7 @@ namespace directory
                 if (myRs.Rows.Count > 0)
                 {
                     myRsRow = myRs.Rows[0];
-                    isAlternate = (bool.Parse(myRsRow["alternateLanguage"].ToString().ToUpper().Trim()));
+                    bool.TryParse(myRsRow["alternateLanguage"].ToString().ToUpper().Trim(), out isAlternate);
                 }
                 else
                 {
@@ -238,8 +244,8 @@ namespace directory
         protected bool IsMobile(System.Web.HttpRequest request)
         {
             //Check for IsMobileDevice property.  Seems to work with HTC Devices.
-            if (request.Browser["IsMobileDevice"].ToString().ToUpper() == "TRUE"
-                || request.ServerVariables["HTTP_USER_AGENT"].ToString().ToUpper().IndexOf("BLACKBERRY") >= 0
+            if ((request.Browser["IsMobileDevice"] ?? "").ToUpper() == "TRUE"
+                || (request.ServerVariables["HTTP_USER_AGENT"] ?? "").ToUpper().IndexOf("BLACKBERRY") >= 0
                 || request.Browser.Platform == "WinCE")
             {
                 return true;
@@ -261,7 +267,8 @@ namespace directory
             if (rs.Rows.Count > 0)
             {
                 string strVersion = rs.Rows[0]["version"].ToString().Trim();
-                intVersion = (float)Convert.ToDecimal(strVersion);
+                if (strVersion != "")
+                    intVersion = (float)Convert.ToDecimal(strVersion);
             }
             return intVersion;
         }
@@ -477,8 +484,8 @@ namespace directory
             }
 
 
-            if (firstpage + count + 1 < lastpage)
-                PagedView = PagedView + " <a href='SearchListing.aspx?page=" + (firstpage + count + 1) + PageAlphaOrder + "'> > </a>";
+            if (firstpage + count <= lastpage)
+                PagedView = PagedView + " <a href='SearchListing.aspx?page=" + (firstpage + count) + PageAlphaOrder + "'> > </a>";
 
             PagedView += "</p>";
 
@@ -524,12 +531,15 @@ namespace directory
                 pagedList.Append("'" + link + "', ");
             }
 
-            return pagedList.ToString();
+            return pagedList.ToString().TrimEnd(',', ' ');
         }
 
         public List<string> RebuildSortOrder(SqlSelect dataAccess, List<string> ProviderLinks, string SortOrder)
         {
             string SqlIn = "";
+
+            if (ProviderLinks.Count == 0)
+                return ProviderLinks;
 
             foreach (string link in ProviderLinks)
             {
@@ -776,6 +786,9 @@ namespace directory
             {
                 return "";
             }
+
+            if (length > 0 && text.Length > length)
+                text = text.Substring(0, length);
 
             text = HttpUtility.HtmlEncode(text)
                 .Replace("'", "''").Replace("]", "]]").Replace("--", "").Replace("!", "").Replace("%", "")

@@ -23,12 +23,12 @@ namespace directory {
             QeDataNet.SqlSelect oSqlSelect = new QeDataNet.SqlSelect();
             common.CreateSQLObject(ref oSqlSelect);
 
-            drid = common.Cleanse(Request.QueryString["link"].ToString(), 0, true);
+            drid = common.Cleanse(Request.QueryString["link"], 0, true);
 
             InsertMslHits(drid, ref oSqlSelect, ref common);
 
             System.Data.DataTable retTbl;
-            string filter = " where ltrim(rtrim(dr_id)) = '" + common.Cleanse(Request.QueryString["link"].ToString(), 0, false) + "'";
+            string filter = " where ltrim(rtrim(dr_id)) = '" + common.Cleanse(Request.QueryString["link"], 0, false) + "'";
 
             AddFilter(ref oSqlSelect, ref filter, "l_drFilter", ref common);
 
@@ -54,6 +54,7 @@ namespace directory {
             common.GetReport("l_drInfo", "'-1'", "DRNAME", dridSqlIn.Replace("'",""), "DRNAME", ref returnTbl, "", "", out errMsg, printOption, emailOption);
 
             common.GetButtonText(ref returnTbl);
+            Session["ProfileHTML"] = returnTbl;
             DataBind();
 
         }
