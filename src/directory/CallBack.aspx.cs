@@ -365,11 +365,11 @@ namespace directory {
 
             for(int i = 0; i < 14; i++){
 
-                weekday = currentTime.AddDays((double)i).DayOfWeek.ToString().Trim();
+                weekday = currentTime.AddDays(i).DayOfWeek.ToString().Trim();
 
                 if (weekday != DayOfWeek.Saturday.ToString() && weekday != DayOfWeek.Sunday.ToString()){
 
-                    weekday = currentTime.AddDays((double)i).ToLongDateString();
+                    weekday = currentTime.AddDays(i).ToLongDateString();
 
                     if (common.GetLanguageSettings()){
 
@@ -377,13 +377,13 @@ namespace directory {
                         System.Globalization.CultureInfo ci = new System.Globalization.CultureInfo("es-ES");
                         System.Threading.Thread.CurrentThread.CurrentCulture = ci;
 
-                        weekday = currentTime.AddDays((double)i).ToLongDateString();
+                        weekday = currentTime.AddDays(i).ToLongDateString();
 
                         System.Threading.Thread.CurrentThread.CurrentCulture = old_ci;
 
                     }
 
-                    dateList.Items.Add(new ListItem(weekday, currentTime.AddDays((double)i).ToShortDateString()));
+                    dateList.Items.Add(new ListItem(weekday, currentTime.AddDays(i).ToShortDateString()));
 
                 }
 
