@@ -192,7 +192,6 @@ namespace directory {
         protected void ShowBrochures(ref IncFunctions common, ref QeDataNet.SqlSelect oSqlSelect){
 
 			System.Data.DataTable retTbl;
-			System.Data.DataRow retRow;
 
 			int colCount=0;
 			HtmlTableCell myCellMain = new HtmlTableCell();
@@ -245,7 +244,7 @@ namespace directory {
 
 		protected void SaveInfo(ref QeDataNet.SqlSelect oSqlSelect, string access_opt, ref IncFunctions common){
 
-			int enroll_id=-1, returnCode=-1, cbId = -1;
+			int enroll_id=-1, cbId = -1;
 			string actionGroup = "NULL", actionOperator = "NULL", actionNote = "", creator="";
 
 			cbId = GetNextCBID(ref oSqlSelect);
@@ -272,7 +271,7 @@ namespace directory {
 
 			enroll_id = int.Parse(common.SavePatient(access_opt, "enr"));
 
-			returnCode = oSqlSelect.Insert_Record(common.GetServerString(), common.GetDatabaseString(),
+			oSqlSelect.Insert_Record(common.GetServerString(), common.GetDatabaseString(),
 				"INSERT INTO rf_tick(l_sf_pop,l_on_call,oper_init, actionop, tic_dtet, summary3, summary1, summary2, note, l_usr_act, l_usr_grp, how_heard)values(" +
 				enroll_id + "," + cbId + ",'" + creator + "', '" + retRow["initials"].ToString().Trim() + "', GETDATE(), '" +
 				common.Cleanse(Request.QueryString["type"]) + " " + common.Cleanse(Request.QueryString["name"]) + "','','','" + actionNote + "'," +

@@ -34,8 +34,6 @@ namespace directory
 
             // Get the Session State
             System.Web.SessionState.HttpSessionState objSession = System.Web.HttpContext.Current.Session;
-            // Get the Response
-            HttpResponse objResponse = System.Web.HttpContext.Current.Response;
 
 
             if (objSession["oSQL"] == null)
@@ -122,7 +120,6 @@ namespace directory
             DataTable myRs;
             DataRow myRsRow;
             string access_opt = "";
-            string html_code = this.htmlCode;
 
             myRs = oSqlSelect.SimpleSelect("select access_opt, link from html_ed where cd = '" + htmlCode + "'");
             if (myRs.Rows.Count > 0)
@@ -159,7 +156,6 @@ namespace directory
             if (rs.Rows.Count > 0)
             {
                 // Get Language.
-                string html_code = this.htmlCode;
                 myRs = oSqlSelect.SimpleSelect("select alternateLanguage from html_ed where cd = '" + htmlCode + "'");
                 if (myRs.Rows.Count > 0)
                 {
@@ -194,7 +190,6 @@ namespace directory
             if (rs.Rows.Count > 0)
             {
                 // Get Facility.
-                string html_code = this.htmlCode;
                 DataTable myRs = oSqlSelect.SimpleSelect("select isnull(fac_cd, '') as fac_cd from html_ed where cd = '" + htmlCode + "'");
                 if (myRs.Rows.Count > 0)
                 {
