@@ -255,7 +255,7 @@ namespace directory
         public float GetVersion()
         {
             // Get Echo Version
-            float intVersion = 0.0f;
+            float version = 0.0f;
 
             string verStr = "select isnull(version,'') as version from echo_version";
             DataTable rs = oSqlSelect.SimpleSelect(verStr);
@@ -263,9 +263,9 @@ namespace directory
             {
                 string strVersion = rs.Rows[0]["version"].ToString().Trim();
                 if (strVersion != "")
-                    intVersion = (float)Convert.ToDecimal(strVersion);
+                    version = (float)Convert.ToDecimal(strVersion);
             }
-            return intVersion;
+            return version;
         }
 
         public void GetReport(string whichReport, string sqlIn, string drivingTable, string letterSqlIn, string letterDrivingTable, ref string returnTbl)
